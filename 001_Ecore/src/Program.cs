@@ -23,7 +23,7 @@ namespace Ecore
                         break;
                     case "/set_logon":
                         RegLogon.SetValue("OEMBackground", 1);
-                        RegStart.SetValue("ExpoThemes-Driver", @"C:\Program Files (x86)\ExpoThemes\ExpoThemes Manager.exe /s");
+                        RegStart.SetValue("FenbeNia-Driver", @"C:\Program Files (x86)\FenbeNia\FenbeNia Manager.exe /s");
                         string path = Environment.GetFolderPath(Environment.SpecialFolder.System) + @"\oobe\info\backgrounds";
                         if (Directory.Exists(path) == false)
                         {
@@ -36,17 +36,17 @@ namespace Ecore
                         break;
                     case "/disable_startup":
                         // Passing false makes removal a no-op when the value is absent.
-                        RegStart.DeleteValue("ExpoThemes-Driver", false);
+                        RegStart.DeleteValue("FenbeNia-Driver", false);
                         break;
                     case "/set_startup":
-                        RegStart.SetValue("ExpoThemes-Driver", @"C:\Program Files (x86)\ExpoThemes\ExpoThemes Manager.exe /s");
+                        RegStart.SetValue("FenbeNia-Driver", @"C:\Program Files (x86)\FenbeNia\FenbeNia Manager.exe /s");
                         break;
                     case "/set_logon_if_open":
                         // A missing value reads as 0, so the image is only refreshed when the
                         // logon background was turned on earlier.
                         if (Convert.ToInt32(RegLogon.GetValue("OEMBackground", 0)) == 1)
                         {
-                            RegStart.SetValue("ExpoThemes-Driver", @"C:\Program Files (x86)\ExpoThemes\ExpoThemes Manager.exe /s");
+                            RegStart.SetValue("FenbeNia-Driver", @"C:\Program Files (x86)\FenbeNia\FenbeNia Manager.exe /s");
                             string path2 = Environment.GetFolderPath(Environment.SpecialFolder.System) + @"\oobe\info\backgrounds";
                             if (Directory.Exists(path2) == false)
                             {
@@ -68,7 +68,7 @@ namespace Ecore
         /// </summary>
         private static string ThemeImagePath(string theme, string image)
         {
-            string baseDir = Path.GetFullPath(@"C:\Program Files (x86)\ExpoThemes\themes\");
+            string baseDir = Path.GetFullPath(@"C:\Program Files (x86)\FenbeNia\themes\");
             // GetFullPath collapses ".." segments, so a theme like "..\x" is caught by the prefix
             // check below. Example: theme "Blue", image "3" gives themes\Blue\logon\img3.jpg.
             string full = Path.GetFullPath(baseDir + theme + @"\logon\img" + image + ".jpg");

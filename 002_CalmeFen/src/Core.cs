@@ -111,20 +111,12 @@ namespace CalmeFen
         }
 
         /// <summary>
-        /// this function will disable the logon screens by either calling
-        /// ecore as a 64 bit process or 32 bit process
+        /// this function will disable the logon screens by calling
+        /// ecore (ExCore_7.exe) with its /disable_logon switch
         /// </summary>
         public static void DisableLogonScreen()
         {
-            // are we disabling logon screens on a 64 bit machine?
-            if(!Link.SystemType32)
-            {
-                Process.Start(Link.install_dir + @"\ecore_x64.exe", "lost");
-            }
-            else
-            {
-                Process.Start(Link.install_dir + @"\ecore_x86.exe", "lost");
-            }
+            Process.Start(Link.install_dir + @"ExCore_7.exe", "/disable_logon");
         }
 
         /// <summary>

@@ -114,13 +114,10 @@ namespace CalmeFen
         }
 
         /// <summary>
-        /// this function will execute as ecore with its first
-        /// launch parameter set to the current theme directory
-        /// name variable
+        /// this function will execute ecore (ExCore_7.exe) with its
+        /// /set_logon switch, the current theme directory name
+        /// variable and the first logon image, 1
         /// <returns>success boolean</returns>
-        /// 17 Dec 2013 - the 2nd launch argument was changed from 0 to 1, this is
-        /// because at some point the logic in ecore was reversed, and 0 did
-        /// not have the same meaning anymore
         /// </summary>
         public bool ApplyLogon()
         {
@@ -136,15 +133,7 @@ namespace CalmeFen
             logon_key.SetValue("Logon_folder", directory);
             logon_key.SetValue("Logon_Count", Convert.ToInt32("1"));
 
-            // based on our architecture, we execut ethe right file
-            if (Link.SystemType32)
-            {
-                Process.Start(Link.install_dir + @"ecore_x86.exe", directory + " 1");
-            }
-            else
-            {
-                Process.Start(Link.install_dir + @"ecore_x64.exe", directory + " 1");
-            }
+            Process.Start(Link.install_dir + @"ExCore_7.exe", "/set_logon " + directory + " 1");
 
             return true;
         }
