@@ -166,7 +166,7 @@ namespace CalmeFen
             foreach (string d in tdirs)
             {
                 if (Directory.Exists(d + @"\logon") && Directory.GetFiles(d + @"\logon").Length != 0)
-                    return;
+                    continue;
                 InstallTheme(Path.GetFileName(d));
             }
 
