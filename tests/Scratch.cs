@@ -1,9 +1,9 @@
 using System;
+using System.Collections;
 using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
-using System.Collections;
 using System.Reflection;
 using System.Threading;
 using Microsoft.Win32;
@@ -48,6 +48,7 @@ namespace CalmeFen.Tests
         public void Dispose()
         {
             Environment.CurrentDirectory = previous;
+            Directory.Delete(Folder, true);
         }
 
         protected static string Built(string file)

@@ -1,4 +1,3 @@
-
 namespace CalmeFen
 {
     class Program
