@@ -12,7 +12,6 @@ namespace CalmeFen.Tests
     /// <summary>The earlier build (002), where its code differs from the later one's.</summary>
     public class EarlierBuildTests : Scratch
     {
-        const string Background = @"\oobe\info\backgrounds\backgroundDefault.jpg";
 
         [Fact]
         public void LogonIsAppliedAndDisabledThroughExCore()

@@ -8,9 +8,9 @@ namespace CalmeFen.Tests
     public class EcoreTests : Scratch
     {
         const string Themes = @"C:\Program Files (x86)\FenbeNia\themes\";
-        const string Background = @"\oobe\info\backgrounds\backgroundDefault.jpg";
         const string LogonUI = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Authentication\LogonUI\Background";
         const string Autostart = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
+        const string Manager = @"C:\Program Files (x86)\FenbeNia\FenbeNia Manager.exe /s";
 
         public EcoreTests()
         {
@@ -24,7 +24,7 @@ namespace CalmeFen.Tests
             Run("ExCore_7.exe", "/set_logon Blue 2");
             Assert.Equal("image 2", File.ReadAllText(Background));
             Assert.Equal(1, Registry.LocalMachine.OpenSubKey(LogonUI).GetValue("OEMBackground"));
-            Assert.Equal(@"C:\Program Files (x86)\FenbeNia\FenbeNia Manager.exe /s", Registry.LocalMachine.OpenSubKey(Autostart).GetValue("FenbeNia-Driver"));
+            Assert.Equal(Manager, Registry.LocalMachine.OpenSubKey(Autostart).GetValue("FenbeNia-Driver"));
 
             Run("ExCore_7.exe", "/set_logon_if_open Blue 3");
             Assert.Equal("image 3", File.ReadAllText(Background));
@@ -52,7 +52,7 @@ namespace CalmeFen.Tests
         public void StartupSwitchesAddAndRemoveTheAutostartValue()
         {
             Run("ExCore_7.exe", "/set_startup");
-            Assert.Equal(@"C:\Program Files (x86)\FenbeNia\FenbeNia Manager.exe /s", Registry.LocalMachine.OpenSubKey(Autostart).GetValue("FenbeNia-Driver"));
+            Assert.Equal(Manager, Registry.LocalMachine.OpenSubKey(Autostart).GetValue("FenbeNia-Driver"));
 
             Run("ExCore_7.exe", "/unknown");
             Run("ExCore_7.exe", "");

@@ -7,7 +7,6 @@ namespace CalmeFen.Tests
     /// <summary>FenbeNia Manager.exe /s, as Windows starts it at each sign-in (32-bit paths).</summary>
     public class ManagerTests : Scratch
     {
-        const string Background = @"\oobe\info\backgrounds\backgroundDefault.jpg";
         const string Data = @"SOFTWARE\FenbeNia\data";
 
         [Fact]

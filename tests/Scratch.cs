@@ -21,6 +21,8 @@ namespace CalmeFen.Tests
     /// </summary>
     public abstract class Scratch : IDisposable
     {
+        /// <summary>The logon screen's image, under System32 (here "").</summary>
+        protected const string Background = @"\oobe\info\backgrounds\backgroundDefault.jpg";
         static readonly string Root = Path.Combine(Path.GetTempPath(), "fenbenia-tests-" + Process.GetCurrentProcess().Id);
         static readonly string RegistryPath = Path.Combine(Root, "registry");
         static readonly string[] Link32 = { Link.install_dir, Link.theme_folder, Link.hive_local };
