@@ -1,3 +1,4 @@
+extern alias Earlier;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -43,6 +44,31 @@ namespace CalmeFen.Tests
             Assert.True(ions[1].downloaded);
             Assert.Equal("red", File.ReadAllText(Link.install_dir + @"data\images\red.jpg"));
             Assert.All(Core.ReadHive("hive.xml"), i => Assert.True(i.downloaded));
+        }
+
+        [Fact]
+        public void HiveThatEndsEarlyGivesTheCellsItHolds()
+        {
+            File.WriteAllText("short.xml", "<CalmeFen rev=\"3\" count=\"3\">" + Cell("Blue Sky", "Blue", "blue.jpg") + "</CalmeFen>");
+            File.WriteAllText("other.xml", "<Catalog />");
+
+            foreach (Func<string, IEnumerable<string>> read in new Func<string, IEnumerable<string>>[] {
+                file => Core.ReadHive(file).Select(i => i.directory),
+                file => Earlier::CalmeFen.Core.ReadHive(file).Select(i => i.directory) })
+            {
+                Assert.Equal(new[] { "Blue" }, Directories(read, "short.xml"));
+                Assert.Empty(Directories(read, "other.xml"));
+            }
+        }
+
+        /// <summary>Reads a hive on a thread of its own, which must end within 5 s.</summary>
+        static string[] Directories(Func<string, IEnumerable<string>> read, string hive)
+        {
+            string[] directories = null;
+            Thread reading = new Thread(() => directories = read(hive).ToArray()) { IsBackground = true };
+            reading.Start();
+            Assert.True(reading.Join(5000), "ReadHive is still reading " + hive);
+            return directories;
         }
 
         [Fact]

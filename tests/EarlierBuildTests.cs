@@ -1,6 +1,8 @@
 extern alias Earlier;
+using System.Drawing;
 using System.IO;
 using System.Linq;
+using Microsoft.Win32;
 using Xunit;
 
 namespace CalmeFen.Tests
@@ -25,6 +27,18 @@ namespace CalmeFen.Tests
 
             EarlierCore.DisableLogonScreen();
             Assert.True(Eventually(() => !File.Exists(Background)));
+        }
+
+        [Fact]
+        public void InstallRegistersTheThemeOnceItsPackIsUnpacked()
+        {
+            InstallSlowOpener();
+            ThemePack("Blue_Sky", Color.Blue, Color.Navy);
+
+            EarlierCore.InstallTheme("Blue_Sky");
+
+            Assert.Equal("2", Registry.LocalMachine.OpenSubKey(@"SOFTWARE\FenbeNia\Themes_Data\Blue_Sky").GetValue("Wallpapers"));
+            Assert.True(File.Exists(@"\FenbeNia\Themes\Blue_Sky\logon\img2.jpg"));
         }
 
         [Fact]

@@ -10,7 +10,7 @@ namespace CalmeFen.Tests
         const string Themes = @"C:\Program Files (x86)\FenbeNia\themes\";
         const string LogonUI = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Authentication\LogonUI\Background";
         const string Autostart = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
-        const string Manager = @"C:\Program Files (x86)\FenbeNia\FenbeNia Manager.exe /s";
+        const string Manager = @"""C:\Program Files (x86)\FenbeNia\FenbeNia Manager.exe"" /s";
 
         public EcoreTests()
         {

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -13,24 +12,7 @@ namespace CalmeFen.Tests
     {
         public InstallTests()
         {
-            Install("opener.exe", Link.install_dir);
-        }
-
-        /// <summary>A real .themepack, a cabinet made with gcab, with wallpapers in DesktopBackground.</summary>
-        void ThemePack(string dir, params Color[] wallpapers)
-        {
-            string parts = Path.Combine(Folder, "parts-" + dir);
-            Directory.CreateDirectory(Path.Combine(parts, "DesktopBackground"));
-            string names = "";
-            for (int n = 0; n < wallpapers.Length; n++)
-            {
-                names += " DesktopBackground/wall" + n + ".jpg";
-                Picture(Path.Combine(parts, "DesktopBackground", "wall" + n + ".jpg"), wallpapers[n], ImageFormat.Jpeg, 800, 600);
-            }
-            Directory.CreateDirectory(Link.theme_folder + dir);
-            string pack = Path.Combine(Folder, Link.theme_folder + dir, dir + ".themepack");
-            using (Process gcab = Process.Start(new ProcessStartInfo("gcab", "-c \"" + pack + "\"" + names) { WorkingDirectory = parts, UseShellExecute = false }))
-                gcab.WaitForExit();
+            InstallSlowOpener();
         }
 
         [Fact]

@@ -72,6 +72,35 @@ namespace CalmeFen.Tests
                 File.Copy(Built(program), windowsFolder + program, true);
         }
 
+        /// <summary>
+        /// Puts opener.exe where the code starts it (\FenbeNia\), behind a script that first waits a
+        /// second, as an unpacking that takes longer than half a second.
+        /// </summary>
+        protected static void InstallSlowOpener()
+        {
+            Directory.CreateDirectory("/FenbeNia");
+            File.WriteAllText("/FenbeNia/opener.exe", "#!/bin/sh\nsleep 1\nexec mono \"" + Built("opener.exe") + "\" \"$@\"\n");
+            using (Process chmod = Process.Start(new ProcessStartInfo("chmod", "+x /FenbeNia/opener.exe") { UseShellExecute = false }))
+                chmod.WaitForExit();
+        }
+
+        /// <summary>A real .themepack, a cabinet made with gcab, with wallpapers in DesktopBackground.</summary>
+        protected void ThemePack(string dir, params Color[] wallpapers)
+        {
+            string parts = Path.Combine(Folder, "parts-" + dir);
+            Directory.CreateDirectory(Path.Combine(parts, "DesktopBackground"));
+            string names = "";
+            for (int n = 0; n < wallpapers.Length; n++)
+            {
+                names += " DesktopBackground/wall" + n + ".jpg";
+                Picture(Path.Combine(parts, "DesktopBackground", "wall" + n + ".jpg"), wallpapers[n], ImageFormat.Jpeg, 800, 600);
+            }
+            Directory.CreateDirectory(Link.theme_folder + dir);
+            string pack = Path.Combine(Folder, Link.theme_folder + dir, dir + ".themepack");
+            using (Process gcab = Process.Start(new ProcessStartInfo("gcab", "-c \"" + pack + "\"" + names) { WorkingDirectory = parts, UseShellExecute = false }))
+                gcab.WaitForExit();
+        }
+
         /// <summary>Runs a built program in the working folder, waits for it and gives its exit code.</summary>
         protected static int Run(string program, string args)
         {

@@ -58,7 +58,7 @@ namespace CalmeFen.Tests
             RegistryKey background = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Authentication\LogonUI\Background\");
             Assert.Equal(1, background.GetValue("OEMBackground"));
             Assert.Equal("image 1", File.ReadAllText(Background));
-            Assert.Equal(@"C:\Program Files\FenbeNia\FenbeNia Manager.exe /s", Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run\").GetValue("FenbeNia-Driver"));
+            Assert.Equal(@"""C:\Program Files\FenbeNia\FenbeNia Manager.exe"" /s", Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run\").GetValue("FenbeNia-Driver"));
             Assert.Equal("Blue", Core.GetLogonInUse());
             Assert.Equal(Core.LogonRotateKey.Rotate, Core.GetLogonRotateKey());
 

@@ -23,7 +23,7 @@ namespace Ecore
                         break;
                     case "/set_logon":
                         RegLogon.SetValue("OEMBackground", 1);
-                        RegStart.SetValue("FenbeNia-Driver", @"C:\Program Files (x86)\FenbeNia\FenbeNia Manager.exe /s");
+                        RegStart.SetValue("FenbeNia-Driver", @"""C:\Program Files (x86)\FenbeNia\FenbeNia Manager.exe"" /s");
                         string path = Environment.GetFolderPath(Environment.SpecialFolder.System) + @"\oobe\info\backgrounds";
                         if (Directory.Exists(path) == false)
                         {
@@ -39,14 +39,14 @@ namespace Ecore
                         RegStart.DeleteValue("FenbeNia-Driver", false);
                         break;
                     case "/set_startup":
-                        RegStart.SetValue("FenbeNia-Driver", @"C:\Program Files (x86)\FenbeNia\FenbeNia Manager.exe /s");
+                        RegStart.SetValue("FenbeNia-Driver", @"""C:\Program Files (x86)\FenbeNia\FenbeNia Manager.exe"" /s");
                         break;
                     case "/set_logon_if_open":
                         // A missing value reads as 0, so the image is only refreshed when the
                         // logon background was turned on earlier.
                         if (Convert.ToInt32(RegLogon.GetValue("OEMBackground", 0)) == 1)
                         {
-                            RegStart.SetValue("FenbeNia-Driver", @"C:\Program Files (x86)\FenbeNia\FenbeNia Manager.exe /s");
+                            RegStart.SetValue("FenbeNia-Driver", @"""C:\Program Files (x86)\FenbeNia\FenbeNia Manager.exe"" /s");
                             string path2 = Environment.GetFolderPath(Environment.SpecialFolder.System) + @"\oobe\info\backgrounds";
                             if (Directory.Exists(path2) == false)
                             {

@@ -288,7 +288,7 @@ namespace CalmeFen
                 hivereader = XmlReader.Create(hivefile);
 
                 // read in until we get our main xml element
-                while (hivereader.Name != "CalmeFen")
+                while (hivereader.Name != "CalmeFen" && !hivereader.EOF)
                 {
                     hivereader.Read();
                 }
@@ -312,7 +312,7 @@ namespace CalmeFen
                     bool downloaded = false;
 
                     // whilst we havnt found the next node
-                    while (hivereader.Name != "Cell")
+                    while (hivereader.Name != "Cell" && !hivereader.EOF)
                     {
                         hivereader.Read();
                     }
@@ -321,7 +321,7 @@ namespace CalmeFen
                     hivereader.Read();
 
                     // our name of our ion
-                    while (hivereader.Name != "Name")
+                    while (hivereader.Name != "Name" && !hivereader.EOF)
                     {
                         hivereader.Read();
                     }
@@ -333,7 +333,7 @@ namespace CalmeFen
                     name = hivereader.Value;
 
                     // get the directory element
-                    while (hivereader.Name != "Dir")
+                    while (hivereader.Name != "Dir" && !hivereader.EOF)
                     {
                         hivereader.Read();
                     }
@@ -352,7 +352,7 @@ namespace CalmeFen
                     if (Directory.Exists(Link.theme_folder + dir)) continue;
 
                     // get the url element
-                    while (hivereader.Name != "URL")
+                    while (hivereader.Name != "URL" && !hivereader.EOF)
                     {
                         hivereader.Read();
                     }
@@ -364,7 +364,7 @@ namespace CalmeFen
                     url = hivereader.Value;
 
                     // get the image element
-                    while (hivereader.Name != "Image")
+                    while (hivereader.Name != "Image" && !hivereader.EOF)
                     {
                         hivereader.Read();
                     }
@@ -386,7 +386,7 @@ namespace CalmeFen
                     AllIons.Add(new Ion(name, dir, url, image, downloaded));
 
                     // read until we go into the next section
-                    while(hivereader.Name != "Cell")
+                    while(hivereader.Name != "Cell" && !hivereader.EOF)
                     {
                         hivereader.Read();
                     }
@@ -511,18 +511,18 @@ namespace CalmeFen
 
             Directory.CreateDirectory(target);
 
-            File.Copy(filetounzip, target + @"\" + Path.GetFileName(filetounzip));
+            File.Copy(filetounzip, target + @"\" + Path.GetFileName(filetounzip), true);
 
             // build a cmd string
             string cmdstring = "x \"" + target + @"\" + Path.GetFileName(filetounzip) + "\" -o" + target + " -y";
 
-            Process.Start(Link.install_dir + "opener.exe", cmdstring);
+            Process opener = Process.Start(Link.install_dir + "opener.exe", cmdstring);
 
             // 02 January 2014 Update
-            // had to add a sleep function here
+            // had to wait for the extraction to end here
             // there was an error where the zip wouldnt extract with winrar
             // when we get the backgrounds folder
-            Thread.Sleep(500);
+            opener.WaitForExit();
 
             string[] allfiles = Directory.GetFiles(target + @"\DesktopBackground");
 
@@ -539,7 +539,12 @@ namespace CalmeFen
 
             foreach(string s in allfiles)
             {
-                string added = CreateLogonImage((Bitmap)Image.FromFile(s));
+                string added;
+
+                using (Bitmap wallpaper = (Bitmap)Image.FromFile(s))
+                {
+                    added = CreateLogonImage(wallpaper);
+                }
 
                 File.Copy(added, Link.install_dir + @"Themes\" + dir + @"\logon\img" + count + @".jpg", true);
 
@@ -653,7 +658,10 @@ namespace CalmeFen
             Bitmap new_image = new Bitmap(new_width, new_height);
 
             // draw the image into the object
-            Graphics.FromImage(new_image).DrawImage(image, 0, 0, new_width, new_height);
+            using (Graphics graphics = Graphics.FromImage(new_image))
+            {
+                graphics.DrawImage(image, 0, 0, new_width, new_height);
+            }
 
             // now we want to save this image as a jpeg file which is less
             // than 255kb in size, we must convert in this manner as we.
@@ -723,6 +731,8 @@ namespace CalmeFen
                 saved_file = new FileInfo(tempfilename);
             }
 
+            new_image.Dispose();
+
             // return the location
             return tempfilename;
         }
@@ -731,7 +741,10 @@ namespace CalmeFen
         // in a string path to an image
         private static string CreateLogonImage(string image)
         {
-            return Core.CreateLogonImage((Bitmap)Image.FromFile(image));
+            using (Bitmap loaded = (Bitmap)Image.FromFile(image))
+            {
+                return Core.CreateLogonImage(loaded);
+            }
         }
 
         // a theme directory is a single folder name directly inside the theme folder

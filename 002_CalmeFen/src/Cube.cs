@@ -133,7 +133,7 @@ namespace CalmeFen
             logon_key.SetValue("Logon_folder", directory);
             logon_key.SetValue("Logon_Count", Convert.ToInt32("1"));
 
-            Process.Start(Link.install_dir + @"ExCore_7.exe", "/set_logon " + directory + " 1");
+            Process.Start(Link.install_dir + @"ExCore_7.exe", "/set_logon \"" + directory + "\" 1");
 
             return true;
         }

@@ -80,10 +80,9 @@ namespace CalmeFen
 
             string tempDir = @"C:\temp\expo\" + Convert.ToString(ran.Next(1000));
             Directory.CreateDirectory(tempDir);
-            File.Copy(theme, tempDir + @"\" + Path.GetFileName(theme));
+            File.Copy(theme, tempDir + @"\" + Path.GetFileName(theme), true);
             string args = "x " + tempDir + @"\" + Path.GetFileName(theme) + " -o" + tempDir + " -y";
-            Process.Start(Link.install_dir + "opener.exe", args);
-            Thread.Sleep(500); //Unpacking wait
+            Process.Start(Link.install_dir + "opener.exe", args).WaitForExit(); //Unpacking wait
 
             
             //Get everything inside the DesktopBackground folder
@@ -98,7 +97,9 @@ namespace CalmeFen
             int y = 1;
             foreach (string item in desk_images)
             {
-                string n = CreateLogonImage((Bitmap)Image.FromFile(item));
+                string n;
+                using (Bitmap wallpaper = (Bitmap)Image.FromFile(item))
+                    n = CreateLogonImage(wallpaper);
                 File.Copy(n, Link.install_dir + @"Themes\" + dir + @"\logon\img" + y + ".jpg", true);
                 y++;
             }
@@ -138,6 +139,9 @@ namespace CalmeFen
                     System.Drawing.Imaging.EncoderParameter ep = new System.Drawing.Imaging.EncoderParameter(enc, Qual);
                     eps.Param[0] = ep;
                     b.Save(Link.install_dir + @"Themes\" + dir + @"\UAP\user.bmp", ici, eps);
+                    g.Dispose();
+                    b.Dispose();
+                    pngfile.Dispose();
                 }
 
             }
@@ -198,7 +202,8 @@ namespace CalmeFen
 
             // Draw a resized version of the existing bitmap
             Bitmap img = new Bitmap(newWidth, newHeight);
-            Graphics.FromImage(img).DrawImage(image, 0, 0, newWidth, newHeight);
+            using (Graphics g = Graphics.FromImage(img))
+                g.DrawImage(image, 0, 0, newWidth, newHeight);
 
             // First, save the standard JPEG.
             System.Drawing.Imaging.ImageCodecInfo[] codecs = System.Drawing.Imaging.ImageCodecInfo.GetImageEncoders();
@@ -237,13 +242,15 @@ namespace CalmeFen
                 img.Save(fileName, ici, eps);
                 f = new FileInfo(fileName);
             }
+            img.Dispose();
 
             return fileName;
         }
 
         private static string CreateLogonImage(string image)
         {
-            return CreateLogonImage((Bitmap)Image.FromFile(image));
+            using (Bitmap loaded = (Bitmap)Image.FromFile(image))
+                return CreateLogonImage(loaded);
         }
 
         public static string GetLogonInUse()
@@ -398,7 +405,7 @@ namespace CalmeFen
 
                 if (!Link.Is32)//64bit code
                 {
-                    Process.Start(Link.install_dir + @"ExCore_7.exe", @"/set_logon_if_open " + thfolder + @" " + count);
+                    Process.Start(Link.install_dir + @"ExCore_7.exe", "/set_logon_if_open \"" + thfolder + "\" " + count);
                 }
                 else
                 {
@@ -411,7 +418,7 @@ namespace CalmeFen
                     File.Copy(Link.theme_folder + @"" + thfolder + @"\logon\img" + Convert.ToString(count) + ".jpg", settodir + @"\backgroundDefault.jpg", true);
 
                     RegistryKey autostart = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run\");
-                    autostart.SetValue("FenbeNia-Driver", @"C:\Program Files\FenbeNia\FenbeNia Manager.exe /s");
+                    autostart.SetValue("FenbeNia-Driver", @"""C:\Program Files\FenbeNia\FenbeNia Manager.exe"" /s");
                 }
             }
             catch(Exception e)
@@ -469,7 +476,7 @@ namespace CalmeFen
             {
                 reader = XmlReader.Create(hivefile);
 
-                while (reader.Name != "CalmeFen")
+                while (reader.Name != "CalmeFen" && !reader.EOF)
                     reader.Read();
 
                 int version = Convert.ToInt32(reader.GetAttribute(0));
@@ -477,19 +484,19 @@ namespace CalmeFen
 
                 for (int j = 0; j < count; j++)
                 {
-                    while (reader.Name != "Cell")
+                    while (reader.Name != "Cell" && !reader.EOF)
                         reader.Read();
                     //cell
                     reader.Read();
 
-                    while (reader.Name != "Name")
+                    while (reader.Name != "Name" && !reader.EOF)
                         reader.Read();
                     reader.Read();
 
                     string name = reader.Value;
 
 
-                    while (reader.Name != "Dir")
+                    while (reader.Name != "Dir" && !reader.EOF)
                         reader.Read();
                     reader.Read();
                     string dir = reader.Value;
@@ -507,13 +514,13 @@ namespace CalmeFen
                     }
 
                     //Pass url
-                    while (reader.Name != "URL")
+                    while (reader.Name != "URL" && !reader.EOF)
                        reader.Read();
                     reader.Read();
                   
                     string url = reader.Value;
 
-                    while (reader.Name != "Image")
+                    while (reader.Name != "Image" && !reader.EOF)
                         reader.Read();
                     reader.Read();
 
@@ -527,7 +534,7 @@ namespace CalmeFen
 
                     cells.Add(new Ion(name, dir, url, imgurl, downloaded));
 
-                    while (reader.Name != "Cell")
+                    while (reader.Name != "Cell" && !reader.EOF)
                         reader.Read();
                     reader.Read();
                 }

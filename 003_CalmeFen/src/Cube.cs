@@ -79,12 +79,12 @@ namespace CalmeFen
                     File.Copy(Link.theme_folder + directory + @"\logon\img1.jpg", settodir + @"\backgroundDefault.jpg", true);
 
                     RegistryKey autostart = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run\");
-                    autostart.SetValue("FenbeNia-Driver", @"C:\Program Files\FenbeNia\FenbeNia Manager.exe /s");
+                    autostart.SetValue("FenbeNia-Driver", @"""C:\Program Files\FenbeNia\FenbeNia Manager.exe"" /s");
 
                 }
                 else
                 {
-                    Process.Start(Link.install_dir + @"ExCore_7.exe", @"/set_logon " + directory + " 1");
+                    Process.Start(Link.install_dir + @"ExCore_7.exe", "/set_logon \"" + directory + "\" 1");
                 }
                 return true;
             }
