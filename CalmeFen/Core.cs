@@ -295,7 +295,7 @@ namespace CalmeFen
             }
             else
             {
-                Process.Start(Link.install_dir + @"\ExCore_7.exe", "/disable_logon");
+                Process.Start(Link.install_dir + @"ExCore_7.exe", "/disable_logon");
             }
         }
 
@@ -396,7 +396,6 @@ namespace CalmeFen
                 thfolder = (string)rkey.GetValue("Logon_folder");
 
                 RegistryKey fkey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\FenbeNia\Themes_Data\" + thfolder + @"\");
-                int NumLW = Convert.ToInt32(fkey.GetValue("Logon_Screens", "0"));
 
                 if (count > (int)fkey.GetValue("Logon_Screens", 0))
                     count = 1;
@@ -415,7 +414,7 @@ namespace CalmeFen
                     string settodir = Environment.GetFolderPath(Environment.SpecialFolder.System) + @"\oobe\info\backgrounds";
                     if (!Directory.Exists(settodir))
                             Directory.CreateDirectory(settodir);
-                    File.Copy(Link.theme_folder + @"" + thfolder + @"\logon\img" + Convert.ToString(count) + ".jpg", settodir + @"\backgroundDefault.jpg", true);
+                    File.Copy(Link.theme_folder + thfolder + @"\logon\img" + Convert.ToString(count) + ".jpg", settodir + @"\backgroundDefault.jpg", true);
 
                     RegistryKey autostart = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run\");
                     autostart.SetValue("FenbeNia-Driver", @"""C:\Program Files\FenbeNia\FenbeNia Manager.exe"" /s");
@@ -444,7 +443,6 @@ namespace CalmeFen
             try
             {
                 RegistryKey rkey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\FenbeNia\data");
-                rkey.GetValue("LogonRotateKey", LogonRotateKey.Single);
                 if (Convert.ToString(rkey.GetValue("LogonRotateKey", LogonRotateKey.Single)) == "Rotate")
                     return LogonRotateKey.Rotate;
             }
@@ -479,7 +477,7 @@ namespace CalmeFen
                 while (reader.Name != "CalmeFen" && !reader.EOF)
                     reader.Read();
 
-                int version = Convert.ToInt32(reader.GetAttribute(0));
+                Convert.ToInt32(reader.GetAttribute(0));
                 count = Convert.ToInt32(reader.GetAttribute(1));
 
                 for (int j = 0; j < count; j++)

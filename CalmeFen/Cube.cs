@@ -45,7 +45,7 @@ namespace CalmeFen
         public bool ApplyTheme()//Apply to user
         {
             //Find the themepack in the theme folder
-            string[] tcontents = Directory.GetFiles(Link.theme_folder + @"" + directory);
+            string[] tcontents = Directory.GetFiles(Link.theme_folder + directory);
 
             foreach (string item in tcontents)
             {

@@ -68,8 +68,6 @@ namespace CalmeFen.Tests
             Directory.CreateDirectory(@"C:\Windows\SysWOW64");
             Link.Initialise();
             Install("ExCore_7.exe", @"C:\Program Files (x86)\FenbeNia\");
-            // DisableLogonScreen starts it by install_dir + "\ExCore_7.exe".
-            Install("ExCore_7.exe", @"C:\Program Files (x86)\FenbeNia\\");
 
             Assert.True(new Cube("Blue Sky", "Blue").ApplyLogon());
             Assert.True(Eventually(() => File.Exists(Background)));

@@ -625,9 +625,8 @@ namespace CalmeFen
                     Directory.Delete(@"C:\temp\expo\", true);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string s = ex.Message;
             }
         }
 
@@ -643,8 +642,8 @@ namespace CalmeFen
             Rectangle screenbounds = Screen.PrimaryScreen.Bounds;
 
             // calculate the scaling factor
-            double ratio_x = ((double)screenbounds.Width / (double)image.Width);
-            double ratio_y = ((double)screenbounds.Height / (double)image.Height);
+            double ratio_x = ((double)screenbounds.Width / image.Width);
+            double ratio_y = ((double)screenbounds.Height / image.Height);
 
             // take the bigger factor of the two, this will guarantee that
             // no part of the image is left uncovered

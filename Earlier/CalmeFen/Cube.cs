@@ -131,7 +131,7 @@ namespace CalmeFen
 
             // set our registry entries
             logon_key.SetValue("Logon_folder", directory);
-            logon_key.SetValue("Logon_Count", Convert.ToInt32("1"));
+            logon_key.SetValue("Logon_Count", 1);
 
             Process.Start(Link.install_dir + @"ExCore_7.exe", "/set_logon \"" + directory + "\" 1");
 
@@ -194,7 +194,7 @@ namespace CalmeFen
                 }
 
                 // repeat the process - this time for the icons inside the theme pack
-                string[] newicons = Directory.GetFiles(Link.theme_folder + directory + "\\" + @"RocketDock\Icons\");
+                string[] newicons = Directory.GetFiles(Link.theme_folder + directory + @"\RocketDock\Icons\");
 
                 // for each one, backup the image
                 foreach (string s in newicons)
