@@ -272,8 +272,8 @@ namespace CalmeFen
             {
                 if (Directory.Exists(Link.install_dir + @"dock_backup\"))
                 {
-                    string[] dirs = Directory.GetFiles(Link.install_dir + @"dock_backup\");
-                    foreach (string d in dirs)
+                    string[] dock_backup_files = Directory.GetFiles(Link.install_dir + @"dock_backup\");
+                    foreach (string d in dock_backup_files)
                     {
                         File.Copy(d, Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + @"\RocketDock\Icons\" + Path.GetFileName(d), true);
                     }

@@ -118,14 +118,14 @@ namespace CalmeFen
                 if (!Directory.Exists(Link.install_dir + @"dock_backup\"))
                 {
                     Directory.CreateDirectory(Link.install_dir + @"dock_backup\");
-                    string[] dirs1 = Directory.GetFiles(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles)+@"\RocketDock\Icons\");
-                    foreach (string d in dirs1)
+                    string[] currenticons = Directory.GetFiles(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles)+@"\RocketDock\Icons\");
+                    foreach (string d in currenticons)
                     {
                         File.Copy(d, Link.install_dir + @"dock_backup\" + Path.GetFileName(d));
                     }
                 }
-                string[] dirs = Directory.GetFiles(Link.theme_folder + directory + @"\RocketDock\Icons\");
-                foreach (string d in dirs)
+                string[] newicons = Directory.GetFiles(Link.theme_folder + directory + @"\RocketDock\Icons\");
+                foreach (string d in newicons)
                 {
                     File.Copy(d, Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + @"\RocketDock\Icons\" + Path.GetFileName(d), true);
                 }

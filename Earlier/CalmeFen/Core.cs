@@ -505,9 +505,9 @@ namespace CalmeFen
 
             String name = Path.GetFileNameWithoutExtension(filetounzip).Replace("_", " ");
 
-            Random var = new Random();
+            Random random = new Random();
 
-            string target = @"C:\temp\expo\" + Convert.ToString(var.Next(1000));
+            string target = @"C:\temp\expo\" + Convert.ToString(random.Next(1000));
 
             Directory.CreateDirectory(target);
 
@@ -665,7 +665,7 @@ namespace CalmeFen
             // now we want to save this image as a jpeg file which is less
             // than 255kb in size, we must convert in this manner as we.
             // cant specify a new filesize
-            ImageCodecInfo imageqaulityinfo = null;
+            ImageCodecInfo imagequalityinfo = null;
 
             // this fetches all codecs on the machine
             ImageCodecInfo[] availablecodecs = ImageCodecInfo.GetImageEncoders();
@@ -675,7 +675,7 @@ namespace CalmeFen
             {
                 if (imac.FormatID == ImageFormat.Jpeg.Guid)
                 {
-                    imageqaulityinfo = imac;
+                    imagequalityinfo = imac;
                     break;
                 }
             }
@@ -698,12 +698,12 @@ namespace CalmeFen
             }
 
             // start with 80, which seems to sit well with most images
-            int qaualitynumber = 80;
-            EncoderParameter encoder = new EncoderParameter(encoderobject, qaualitynumber);
+            int qualitynumber = 80;
+            EncoderParameter encoder = new EncoderParameter(encoderobject, qualitynumber);
             encoderparams.Param[0] = encoder;
 
             // save the file
-            new_image.Save(tempfilename, imageqaulityinfo, encoderparams);
+            new_image.Save(tempfilename, imagequalityinfo, encoderparams);
 
             // check the size of the created file
             FileInfo saved_file = new FileInfo(tempfilename);
@@ -711,20 +711,20 @@ namespace CalmeFen
             while (saved_file.Length > 261120)
             {
                 // decrement the quality factor
-                if(qaualitynumber > 50)
+                if(qualitynumber > 50)
                 { 
-                    qaualitynumber -= 5;
+                    qualitynumber -= 5;
                 }
                 else
                 {
-                    qaualitynumber--;
+                    qualitynumber--;
                 }
                 
                 // save the file again
-                encoder = new EncoderParameter(encoderobject, qaualitynumber);
+                encoder = new EncoderParameter(encoderobject, qualitynumber);
                 encoderparams.Param[0] = encoder;
 
-                new_image.Save(tempfilename, imageqaulityinfo, encoderparams);
+                new_image.Save(tempfilename, imagequalityinfo, encoderparams);
 
                 // recheck the size
                 saved_file = new FileInfo(tempfilename);
