@@ -24,7 +24,7 @@ namespace CalmeFen
                 RegistryKey rkey = Registry.LocalMachine.OpenSubKey(Link.regkeyloc + @"Themes\");
                 allThemes = rkey.GetValueNames();
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return null; //Return null
             }
@@ -38,7 +38,7 @@ namespace CalmeFen
                     gcunit = Registry.LocalMachine.OpenSubKey(Link.regkeyloc + @"Themes_Data\" + theme + @"\");
                     thname = (string)gcunit.GetValue("Theme_Name", "Error fetching name");
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                     continue; //Theme can't be opened
                 }
@@ -183,7 +183,7 @@ namespace CalmeFen
                 if (Directory.Exists(@"C:\temp\expo"))
                     Directory.Delete(@"C:\temp\expo\", true);
             }
-            catch (Exception e)
+            catch (Exception)
             { 
             }
         }
@@ -279,7 +279,7 @@ namespace CalmeFen
                     }
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
 
             }
@@ -329,7 +329,7 @@ namespace CalmeFen
                 wb.Dispose();
                 return true;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 wb.Dispose();
                 return false;
@@ -365,7 +365,7 @@ namespace CalmeFen
                     return false;
 
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return false;
             }
@@ -540,7 +540,7 @@ namespace CalmeFen
                 reader.Close();
                 return cells;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 if (reader != null)
                     reader.Close();
@@ -583,7 +583,7 @@ namespace CalmeFen
                         File.Move(Path.GetTempPath() + @"\" + Path.GetFileName(AllIons[i].imageurl), path + Path.GetFileName(AllIons[i].imageurl));
                         AllIons[i].downloaded = true;
                     }
-                    catch (Exception e)
+                    catch (Exception)
                     {
                         if (count == 5)
                         {

@@ -88,7 +88,7 @@ namespace CalmeFen
                 }
                 return true;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return false;
             }
@@ -104,7 +104,7 @@ namespace CalmeFen
                 kkey.SetValue("UseDefaultTile", 1);
                 return true;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return false;
             }
@@ -131,7 +131,7 @@ namespace CalmeFen
                 }
                 return true;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return false;
             }

@@ -401,7 +401,7 @@ namespace CalmeFen
                 // return this list
                 return AllIons;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 if (hivereader != null)
                 {
@@ -449,7 +449,7 @@ namespace CalmeFen
                         // successful
                         AllIons[i].downloaded = true;
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         // fail 5 times and we exit this thread
                         if (count == 5)
