@@ -11,7 +11,7 @@ namespace CalmeFen.Tests
     using EarlierCube = Earlier::CalmeFen.Cube;
     using EarlierLink = Earlier::CalmeFen.Link;
 
-    /// <summary>The earlier build (002), where its code differs from the later one's.</summary>
+    /// <summary>The earlier build (Earlier/CalmeFen), where its code differs from the later one's.</summary>
     public class EarlierBuildTests : Scratch
     {
 
